@@ -80,13 +80,13 @@ namespace UpgradeTool
         private void FormStep1_Load(object sender, EventArgs e)
         {
             string filePathXml = Path.Combine(Application.StartupPath, "ManualConfig.xml");
-            // A missing file only logs here and disposes the form. Execution continues into Load,
-            // so the following XmlDocument.Load throws and is caught below.
+            // A missing file only logs here, disposes the form and ends Load.
             if (!File.Exists(filePathXml))
             {
                 LogHelper.WriteLog(string.Format("The config file does not exist.\r\n({0})", filePathXml));
                 Dispose();
                 Close();
+                return;
             }
 
             try
@@ -116,7 +116,6 @@ namespace UpgradeTool
                     if (node.Name.ToLower() == "product")
                     {
                         string productName = node.Attributes["Name"].Value;
-                        tabProduct.TabPages.Add(productName, productName);
                         // m_connList holds 10 entries, so an eleventh product throws
                         // IndexOutOfRangeException. The catch block then disables both navigation
                         // buttons.
@@ -246,6 +245,7 @@ namespace UpgradeTool
                         // Key 5 starts empty for every product. The password is never read from
                         // the config file, so the user must type it.
                         m_hsConn.Add(productName + "5", tmpDBNameCHT);
+                        tabProduct.TabPages.Add(productName, productName);
                     }
                 }
 

@@ -877,7 +877,7 @@ namespace UpgradeTool
         {
             try
             {
-                OracleDBInstaller oi = new OracleDBInstaller(database, user, password);
+                OracleDBUtility oi = new OracleDBUtility(database, user, password);
                 oi.ExecSQLFromFile(dbFile);                
                 m_logExecute.Append(dbFile + "  execute Successfully.\r\n");
                 LogHelper.WriteLog(dbFile + "  execute Successfully. ");

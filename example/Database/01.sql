@@ -1,0 +1,4 @@
+CREATE TABLE Company (Id INT PRIMARY KEY, Name NVARCHAR(50))
+GO
+INSERT INTO Company (Id, Name) VALUES (1, '{Company}')
+GO
