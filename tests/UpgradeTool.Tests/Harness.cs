@@ -50,37 +50,46 @@ namespace UpgradeTool.Tests
         public static string Log() => File.Exists(LogPath) ? File.ReadAllText(LogPath, Encoding.Default) : string.Empty;
 
         /// <summary>
-        /// Runs the program's entry point. On each tick the next step whose form is open is taken;
-        /// a step that opens a modal loop goes on ticking inside it.
+        /// Runs the program's entry point. A timer takes the next step once it is ready; each step
+        /// starts a fresh timer first, so the steps after it run inside the modal loops it opens.
         /// </summary>
         public static void RunProgram(params Step[] steps)
         {
             Messages.Clear();
             int next = 0;
             DateTime deadline = DateTime.Now.AddSeconds(60);
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
+            List<Timer> timers = new List<Timer>();
+            Action arm = null;
+            arm = () =>
             {
-                if (DateTime.Now > deadline)
+                Timer timer = new Timer { Interval = 100 };
+                timers.Add(timer);
+                timer.Tick += (s, e) =>
                 {
-                    timer.Stop();
-                    Messages.Add("TIMEOUT at step " + next);
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                        form.Dispose();
-                    return;
-                }
-                if (next < steps.Length && steps[next].Ready())
-                    steps[next++].Act();
+                    if (DateTime.Now > deadline)
+                    {
+                        timer.Stop();
+                        Messages.Add("TIMEOUT at step " + next);
+                        foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                            form.Dispose();
+                    }
+                    else if (next < steps.Length && steps[next].Ready())
+                    {
+                        timer.Stop();
+                        arm();
+                        steps[next++].Act();
+                    }
+                };
+                timer.Start();
             };
-            timer.Start();
+            arm();
             try
             {
                 typeof(FormStep1).Assembly.EntryPoint.Invoke(null, null);
             }
             finally
             {
-                timer.Stop();
-                timer.Dispose();
+                timers.ForEach(timer => timer.Dispose());
             }
             Assert.DoesNotContain(Messages, m => m.StartsWith("TIMEOUT"));
             Assert.Equal(steps.Length, next);
@@ -130,6 +139,20 @@ namespace UpgradeTool.Tests
         public static object Call(object target, string method, params object[] args)
         {
             return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+        }
+
+        /// <summary>Types into FormStep1's connection boxes as a person would, leaving each box.</summary>
+        public static void Type(Form form, string server, string database, string user, string password)
+        {
+            string[] values = { server, database, user, password };
+            string[] boxes = { "txtDBServer", "txtDatabase", "txtUser", "txtPassword" };
+            for (int i = 0; i < boxes.Length; i++)
+            {
+                TextBox box = Get<TextBox>(form, boxes[i]);
+                box.Focus();
+                box.Text = values[i];
+            }
+            Get<CheckBox>(form, "chkSkipDB").Focus();
         }
 
         public static void Click(Form form, string button)
