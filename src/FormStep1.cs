@@ -352,11 +352,10 @@ namespace UpgradeTool
                     radioOrcl.Checked = true;
                     txtDBServer.ReadOnly = true; 
                 }
-                // The password box is not refilled here, so it keeps the previous tab's text.
-                // txtPassword_Leave can then copy that text into the newly selected product.
                 txtDBServer.Text = m_hsConn[tabKey + "2"].ToString();
                 txtDatabase.Text = m_hsConn[tabKey + "3"].ToString();
                 txtUser.Text = m_hsConn[tabKey + "4"].ToString();
+                txtPassword.Text = m_hsConn[tabKey + "5"].ToString();
 
                 tabProduct.SelectedTab.Controls.Add(grpDBConn);
             }

@@ -155,6 +155,10 @@ namespace UpgradeTool
                 {
                     SetBtnStatus(true);
                 }
+                if (m_operateFileType == "DB")
+                {
+                    return;
+                }
 
                 #endregion
             }
@@ -174,6 +178,10 @@ namespace UpgradeTool
                 {
                     SetBtnStatus(true);
                 }
+                if (m_operateFileType == "Config")
+                {
+                    return;
+                }
             }
 
             if (!configResult)
@@ -189,6 +197,10 @@ namespace UpgradeTool
                 if (!dependyResult)
                 {
                     SetBtnStatus(true);
+                }
+                if (m_operateFileType == "Dependy")
+                {
+                    return;
                 }
             }
 
@@ -1646,7 +1658,7 @@ namespace UpgradeTool
                                     }
                                 }
                                 
-                                if (node.Name == "Node" && node.Attributes["Condition"].Value == condition && xmlNewNodeName == nodeName)
+                                if (node.Name == "Node" && node.Attributes["Condition"].Value == condition && xmlNewNodeName == (string.IsNullOrWhiteSpace(nodeName) ? null : nodeName))
                                 {
                                     foreach (XmlNode param in node.ChildNodes)
                                     {
