@@ -39,11 +39,11 @@ namespace UpgradeTool.Tests
                 WriteFile(files[i], files[i + 1]);
         }
 
-        public static string WriteFile(string relativePath, string text)
+        public static string WriteFile(string relativePath, string text, Encoding encoding = null)
         {
             string path = Path.Combine(InstallDir, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
+            File.WriteAllText(path, text, encoding ?? new UTF8Encoding(false));
             return path;
         }
 

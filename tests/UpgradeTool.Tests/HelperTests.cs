@@ -65,9 +65,8 @@ namespace UpgradeTool.Tests
         [Fact]
         public void OracleSqlxFileRunsBlockByBlock()
         {
-            string file = Path.Combine(InstallDir, "Database", "upgrade.sqlx");
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, "BEGIN\r\n-- first block\r\nINSERT INTO A VALUES (1);\r\nEND;\r\nCOMMIT;\r\nUPDATE A SET X = 2;\r\ncommit;\r\n", Encoding.Unicode);
+            string file = WriteFile("Database/upgrade.sqlx",
+                "BEGIN\r\n-- first block\r\nINSERT INTO A VALUES (1);\r\nEND;\r\nCOMMIT;\r\nUPDATE A SET X = 2;\r\ncommit;\r\n", Encoding.Unicode);
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);
