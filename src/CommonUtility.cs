@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using System.IO;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using System.Data.SqlClient;
 
 namespace UpgradeTool
@@ -109,18 +110,18 @@ namespace UpgradeTool
             try
             {
                 p.Start(); 
-                // Standard output is read to the end before standard error. A tool that fills the
-                // error pipe first can block until that pipe is read.
+                // Standard error is read on another thread while standard output is read here, so
+                // a tool that fills either pipe first cannot block.
                 StreamReader sor = p.StandardOutput;
+                Task<string> errorTask = Task.Run(() => ReadStream(p.StandardError));
 
                 strOutput = ReadStream(sor);
 
                 sor = p.StandardError;
 
-                strError = ReadStream(sor);
+                strError = errorTask.Result;
 
                 p.WaitForExit(); 
-                p.Close();
                 sor.Close();
 
                 // argumentsForLog is logged instead of arguments, so callers pass a masked copy
@@ -174,6 +175,10 @@ namespace UpgradeTool
             catch (Exception ex)
             {
                 throw new Exception("Execute database SQL statement or SQL files failed!\r\nPlease check the error logs for details in the log file(in [Upgrade] subdirectory of the installation directory)!", ex);
+            }
+            finally
+            {
+                p.Close();
             }
 
             return returnValue;

@@ -283,15 +283,14 @@ namespace UpgradeTool
             {
                 foreach (TabPage tabPage in tabProduct.TabPages)
                 {
-                    // The same text boxes are checked for every tab, so only the values currently
-                    // on screen are validated. ValidateDBConn, by contrast, builds each tab's
-                    // connection from m_hsConn.
-                    if (txtDBServer.ReadOnly == false && txtDBServer.Text.Trim() == "")
+                    // Each tab's own values in m_hsConn are checked, the ones ValidateDBConn builds
+                    // its connection from. Oracle has no server box to fill.
+                    if (Convert.ToInt32(m_hsConn[tabPage.Name + "1"].ToString()) == 0 && m_hsConn[tabPage.Name + "2"].ToString().Trim() == "")
                     {
                         ShowInformation("Please input Database Server.");
                         return;
                     }
-                    if (txtDatabase.Text.Trim() == "")
+                    if (m_hsConn[tabPage.Name + "3"].ToString().Trim() == "")
                     {
                         ShowInformation("Please input Database.");
                         return;

@@ -146,8 +146,9 @@ namespace UpgradeTool
                     {
                         dbResult = DealDBFiles();
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        LogHelper.WriteLog(ex);
                         dbResult = false;
                     }
                 }
@@ -403,8 +404,10 @@ namespace UpgradeTool
                         trvDBFile.Nodes.Add(trvNodeProduct);
                     }
                 }
-                trvTaskList.Nodes.Add(trvDBFile);
             }
+            // Each of the three top nodes is added even when its section is missing, so the
+            // database, configuration and dependency passes always find theirs at 0, 1 and 2.
+            trvTaskList.Nodes.Add(trvDBFile);
 
             #endregion           
 
@@ -484,8 +487,8 @@ namespace UpgradeTool
                         trvConfig.Nodes.Add(trvNodeProduct);
                     }
                 }
-                trvTaskList.Nodes.Add(trvConfig);
             }
+            trvTaskList.Nodes.Add(trvConfig);
 
             #endregion          
 
@@ -505,9 +508,8 @@ namespace UpgradeTool
                         trvDependy.Nodes.Add(trvNodeFile);
                     }
                 }
-
-                trvTaskList.Nodes.Add(trvDependy);
             }
+            trvTaskList.Nodes.Add(trvDependy);
 
             #endregion
 
@@ -697,8 +699,10 @@ namespace UpgradeTool
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteLog("Connect database error, please config correctly." + "\r\nException:" + ex.ToString());
+                this.m_logExecute.Append("Connect database error, please config correctly." + "\r\nException:" + ex.ToString() + "\r\n");
                 return false;
             }
         }
@@ -726,7 +730,7 @@ namespace UpgradeTool
                     {
                         trvTaskList.SelectedNode = n;
                         trvTaskList.Select();
-                        dbFile = Path.Combine(dir.FullName, n.Text);
+                        dbFile = Path.Combine(dir.FullName, n.Text.Replace('/', '\\'));
                         m_curFilePath = dbFile;
                         m_curTreeNode = n;
 
@@ -994,7 +998,7 @@ namespace UpgradeTool
                 logInfo = sr.ReadToEnd().Trim();
                 if (!string.IsNullOrWhiteSpace(logInfo))
                 {
-                    logInfo = Regex.Replace(sr.ReadToEnd(), @"[\d]{1,}>", "$1").Trim();
+                    logInfo = Regex.Replace(logInfo, @"[\d]{1,}>", "$1").Trim();
                 }
                 pr.WaitForExit();
                 pr.Close();
@@ -1962,7 +1966,7 @@ namespace UpgradeTool
 
                                 if (operateType == OperateType.updateAppend)
                                 {
-                                    string nodeAttributeValue = node.Attributes[attibuteName].Value;
+                                    string nodeAttributeValue = node.Attributes[attibuteName] == null ? string.Empty : node.Attributes[attibuteName].Value;
                                     string appendAttributeValue = ctlText.TrimStart(';');
                                     if (!nodeAttributeValue.Contains(appendAttributeValue))
                                     {
@@ -2085,7 +2089,7 @@ namespace UpgradeTool
                 if (xmlNodeList != null)
                 {                    
                     XmlNode parentXmlNode = null;
-                    if (operateType == OperateType.appendParent || operateType == OperateType.insertAfterParent)
+                    if ((operateType == OperateType.appendParent || operateType == OperateType.insertAfterParent) && xmlNodeList.Count > 0)
                     {
                         parentXmlNode = xmlNodeList[0].ParentNode;                        
                     }                    
@@ -2114,7 +2118,8 @@ namespace UpgradeTool
 
                                     if (operateType == OperateType.updateAppend)
                                     {
-                                        string nodeAttributeValue = node.Attributes[attibuteName].Value;
+                                        // No node was found, so there is no value to append to.
+                                        string nodeAttributeValue = string.Empty;
                                         string appendAttributeValue = ctlText.TrimStart(';');
                                         if (!nodeAttributeValue.Contains(appendAttributeValue))
                                         {
@@ -2146,7 +2151,7 @@ namespace UpgradeTool
                             string newXmlStr = isXmlNode ? newXmlElement.OuterXml : newXmlElement.InnerXml;
                             if (!string.IsNullOrWhiteSpace(newXmlElement.InnerXml))
                             {
-                                if (operateType == OperateType.appendParent || operateType == OperateType.insertAfterParent)
+                                if ((operateType == OperateType.appendParent || operateType == OperateType.insertAfterParent) && xmlNodeList.Count > 0)
                                 {
                                     parentXmlNode.InnerXml += newXmlStr;
                                 }
@@ -2448,6 +2453,15 @@ namespace UpgradeTool
             }
             proc.Start();
             proc.WaitForExit();
+            int exitCode = proc.ExitCode;
+            proc.Close();
+            if (exitCode != 0)
+            {
+                m_logExecute.Append("\r\n" + trvTaskList.SelectedNode.Text + " Executed fail. Exit code: " + exitCode);
+                LogHelper.WriteLog("\r\n" + trvTaskList.SelectedNode.Text + " Executed fail. Exit code: " + exitCode);
+                RefreshTxtLog();
+                return false;
+            }
             m_logExecute.Append("\r\n" + trvTaskList.SelectedNode.Text + " Executed successfully.");
             LogHelper.WriteLog("\r\n" + trvTaskList.SelectedNode.Text + " Executed successfully.");
             RefreshTxtLog();

@@ -70,21 +70,23 @@ namespace UpgradeTool
                     }
                     if (line != "")
                     {
-                        // Lines are appended with no separator, so every statement must end with
-                        // its own semicolon.
-                        strAll.Append(line);
+                        // Each line ends with a line feed, so a statement spread over several
+                        // lines keeps the breaks between its words.
+                        strAll.Append(line).Append('\n');
                         commitCount++;
                         // Once more than 200 non-empty lines build up, a COMMIT; is forced and the
-                        // batch is flushed. Lines left after the last COMMIT; are never run.
-                        if (commitCount > 200)
+                        // batch is flushed at the next line that ends a statement.
+                        if (commitCount > 200 && line.TrimEnd().EndsWith(";"))
                         {
                             line = COMMIT;
                             strAll.Append(line);
                         }
                     }
-                    if (line.Trim().ToUpper() == COMMIT)
+                    // Lines left after the last COMMIT; run as a block of their own at the end
+                    // of the file.
+                    if (line.Trim().ToUpper() == COMMIT || (objStreamReader.EndOfStream && strAll.Length > 0))
                     {
-                        // Example: lines "A;" and "COMMIT;" run as "BEGIN A;COMMIT;END;".
+                        // Example: lines "A;" and "COMMIT;" run as "BEGIN A;\nCOMMIT;\nEND;".
                         strAll.Insert(0, "BEGIN ");
                         strAll.Append(END);
                         ExecuteSingleSQL(strAll.ToString());
@@ -127,9 +129,6 @@ namespace UpgradeTool
                     }
                     OracleCommand oraCmd = new OracleCommand(sql, oraConn);
                     oraCmd.ExecuteNonQuery();
-                    // The connection is closed after every statement, so each batch opens the
-                    // connection again.
-                    oraConn.Close();
                     return true;
                 }
                 // False means the connection was never built, because an empty connection string
@@ -139,6 +138,13 @@ namespace UpgradeTool
             catch (Exception ex)
             {
                 throw new Exception("Execute database SQL statement or SQL files failed!\r\nPlease check the error logs for details in the log file(in [Upgrade] subdirectory of the installation directory)!", ex);
+            }
+            finally
+            {
+                // The connection is closed after every statement, failed or not, so each batch
+                // opens the connection again.
+                if (oraConn != null)
+                    oraConn.Close();
             }
         }
         private const string COMMIT = "COMMIT;";

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 using static UpgradeTool.Tests.Harness;
 
@@ -30,6 +32,7 @@ namespace UpgradeTool.Tests
             NewPackage(null);
 
             Assert.True(CommonUtility.CallProcessWithOutput("/bin/true"));
+            Assert.True(Task.Run(() => CommonUtility.CallProcessWithOutput("/bin/sh", "-c \"printf '%0100000d' 0 >&2; echo done\"")).Wait(30000));
             Exception ex = Assert.Throws<Exception>(() =>
                 CommonUtility.CallProcessWithOutput("/bin/sh", "-c \"echo Msg 50000 error\" secret", "-c \"echo Msg 50000 error\" ******"));
 
@@ -62,11 +65,9 @@ namespace UpgradeTool.Tests
             Assert.EndsWith("Try to connect DB: second", lines[lines.Length - 1]);
         }
 
-        [Fact]
-        public void OracleSqlxFileRunsBlockByBlock()
+        /// <summary>Runs a UTF-16 .sqlx script through OracleDBUtility and returns the blocks it printed.</summary>
+        static string RunSqlx(string file)
         {
-            string file = WriteFile("Database/upgrade.sqlx",
-                "BEGIN\r\n-- first block\r\nINSERT INTO A VALUES (1);\r\nEND;\r\nCOMMIT;\r\nUPDATE A SET X = 2;\r\ncommit;\r\n", Encoding.Unicode);
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);
@@ -78,9 +79,20 @@ namespace UpgradeTool.Tests
             {
                 Console.SetOut(console);
             }
+            return output.ToString();
+        }
 
-            Assert.Equal(new[] { "BEGIN INSERT INTO A VALUES (1);COMMIT;END;", "BEGIN UPDATE A SET X = 2;commit;END;" },
-                output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+        [Fact]
+        public void OracleSqlxFileRunsBlockByBlock()
+        {
+            string file = WriteFile("Database/upgrade.sqlx", "BEGIN\r\n-- first block\r\nINSERT INTO A VALUES (1);\r\nEND;\r\nCOMMIT;\r\n" +
+                "UPDATE A\r\nSET X = 2;\r\ncommit;\r\nDELETE FROM B;\r\n", Encoding.Unicode);
+
+            Assert.Equal(string.Join(Environment.NewLine, "BEGIN INSERT INTO A VALUES (1);\nCOMMIT;\nEND;",
+                "BEGIN UPDATE A\nSET X = 2;\ncommit;\nEND;", "BEGIN DELETE FROM B;\nEND;", ""), RunSqlx(file));
+            string statement = "INSERT INTO A VALUES (\n" + string.Concat(Enumerable.Repeat("1,\n", 200)) + "1);\n";
+            string longFile = WriteFile("Database/long.sqlx", statement.Replace("\n", "\r\n") + "COMMIT;\r\n", Encoding.Unicode);
+            Assert.StartsWith("BEGIN " + statement + "COMMIT;END;" + Environment.NewLine, RunSqlx(longFile));
             Exception ex = Assert.Throws<Exception>(() => new OracleDBUtility("ORCL", "scott", "tiger").ExecSQLFromFile(file + ".missing"));
             Assert.StartsWith("<<ERROR IN " + file + ".missing", ex.Message);
         }

@@ -150,6 +150,7 @@ namespace UpgradeTool.Tests
             string nodes = string.Join("",
                 string.Format(node, "/configuration/appSettings/add[@key='Mode']", "update", "", string.Format(param, "value", "Live"), ""),
                 string.Format(node, "/configuration/appSettings/add[@key='Paths']", "updateAppend", "", string.Format(param, "value", ";b"), ""),
+                string.Format(node, "/configuration/cache", "updateAppend", "", string.Format(param, "size", ";64"), ""),
                 string.Format(node, "/configuration/appSettings/add[@key='Old']", "delete", "", "", ""),
                 string.Format(node, "/configuration/modules", "appendChild", "module", string.Format(param, "name", "Auth"), ""),
                 string.Format(node, "/configuration/modules", "appendChild", "module", string.Format(param, "name", "Auth"), ""),
@@ -163,7 +164,7 @@ namespace UpgradeTool.Tests
             NewPackage(NoDatabaseFile + Config(nodes) + "<DependyFilesList />", "Config/app.config",
                 "<configuration><appSettings><add key='Mode' value='Test' /><add key='Paths' value='a' /><add key='Old' value='x' />" +
                 "<add key='Middle' value='m' /></appSettings><modules /><logging><level>info</level></logging>" +
-                "<features /><features /><site xmlns='urn:site'><host name='h' /></site></configuration>");
+                "<features /><features /><site xmlns='urn:site'><host name='h' /></site><cache /></configuration>");
             RunProgram(Next(), Answer("OK"));
 
             XmlDocument doc = AppConfig();
@@ -172,6 +173,7 @@ namespace UpgradeTool.Tests
             Assert.Equal(new[] { "Task finished successfully." }, Messages.Select(m => m.Trim()));
             Assert.Equal("Live", doc.SelectSingleNode("//add[@key='Mode']/@value").Value);
             Assert.Equal("a;b", doc.SelectSingleNode("//add[@key='Paths']/@value").Value);
+            Assert.Equal("64", doc.SelectSingleNode("/configuration/cache/@size").Value);
             Assert.Null(doc.SelectSingleNode("//add[@key='Old']"));
             Assert.Equal("<module name=\"Auth\" />", doc.SelectSingleNode("/configuration/modules").InnerXml);
             Assert.Equal("Mode,After,Paths,Before,Middle",
@@ -181,6 +183,24 @@ namespace UpgradeTool.Tests
             Assert.Equal("", doc.SelectNodes("/configuration/features")[0].InnerXml);
             Assert.Equal("<feature>on</feature>", doc.SelectNodes("/configuration/features")[1].InnerXml);
             Assert.Equal("h2", doc.SelectSingleNode("//s:site/s:host/@name", ns).Value);
+        }
+
+        [Fact]
+        public void ConditionNodeThatIsNotFoundIsAddedOrReportedMissing()
+        {
+            string node = "<Node Condition=\"{0}\" OperateType='{1}'><Parameters>{2}</Parameters>" +
+                "<InnerText Name='text' Desc='Text' Value='t' Enabled='N' /></Node>";
+            NewPackage(NoDatabaseFile + Config(string.Format(node, "/configuration/appSettings/add[@key='New']", "updateAppend",
+                "<Parameter Name='key' Desc='Key' Value='New' Enabled='N' /><Parameter Name='value' Desc='Value' Value=';n' Enabled='N' />")),
+                "Config/app.config", "<configuration><appSettings /></configuration>");
+            RunProgram(Next(), Answer("OK"));
+            Assert.Equal("n", AppConfig().SelectSingleNode("//add[@key='New']/@value").Value);
+
+            NewPackage(NoDatabaseFile + Config(string.Format(node, "/configuration/missing/add", "appendParent", "")),
+                "Config/app.config", "<configuration><appSettings /></configuration>");
+            RunProgram(Next(), Answer("OK"), Answer("OK"));
+            Assert.Equal("Process config files failed!\r\nAre you sure to continue the next step?", Messages[0]);
+            Assert.Contains("/configuration/missing/add appendParent failed. The node does not exist", Log());
         }
 
         [Fact]
@@ -195,6 +215,27 @@ namespace UpgradeTool.Tests
 
             Assert.Equal(new[] { "Task finished successfully." }, Messages);
             Assert.Equal("-CRM -full\n", File.ReadAllText(Path.Combine(InstallDir, "Tools/args.txt")));
+        }
+
+        [Fact]
+        public void DependencyProgramExitingWithAFailureCodeFailsItsStage()
+        {
+            NewPackage(NoDatabaseFile + "<ConfigSetting /><DependyFilesList><File Name='Tools/fail.sh' /></DependyFilesList>",
+                "Tools/fail.sh", "#!/bin/sh\nexit 3\n");
+            Process.Start("chmod", "+x " + Path.Combine(InstallDir, "Tools/fail.sh")).WaitForExit();
+            RunProgram(Next(), Answer("OK"));
+
+            Assert.Contains("3. Process dependy files failed!", Messages[0]);
+            Assert.Contains("Tools/fail.sh Executed fail. Exit code: 3", Log());
+        }
+
+        [Fact]
+        public void MissingSectionsOfManualConfigAreSkipped()
+        {
+            NewPackage(NoDatabaseFile);
+            RunProgram(Next(), Answer("OK"));
+
+            Assert.Equal(new[] { "\r\nTask finished successfully." }, Messages);
         }
 
         [Fact]
