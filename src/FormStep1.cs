@@ -147,7 +147,6 @@ namespace UpgradeTool
                         string tmpDBName = string.Empty;
                         string tmpUser = string.Empty;
                         string tmpPwd = string.Empty;
-                        string tmpDBNameCHT = string.Empty;
 
                         //获取当前产品数据库文件
                         DirectoryInfo di = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
@@ -244,7 +243,7 @@ namespace UpgradeTool
                         m_hsConn.Add(productName + "4", tmpUser);
                         // Key 5 starts empty for every product. The password is never read from
                         // the config file, so the user must type it.
-                        m_hsConn.Add(productName + "5", tmpDBNameCHT);
+                        m_hsConn.Add(productName + "5", tmpPwd);
                         tabProduct.TabPages.Add(productName, productName);
                     }
                 }
@@ -360,7 +359,7 @@ namespace UpgradeTool
             }
         }
 
-        private void txtSever_Leave(object sender, EventArgs e)
+        private void txtDBServer_Leave(object sender, EventArgs e)
         {
             m_hsConn[tabProduct.SelectedTab.Name + "2"] = txtDBServer.Text;
         }
@@ -395,12 +394,10 @@ namespace UpgradeTool
         {
             bool ret = false;
 
-            XmlNodeList nodelistParent = xmldoc.DocumentElement.ChildNodes;
-
-            XmlNode nodelistChild = xmldoc.SelectSingleNode("//Root/DBFileList/Product");
-            if (nodelistChild != null)
+            XmlNode productNode = xmldoc.SelectSingleNode("//Root/DBFileList/Product");
+            if (productNode != null)
             {
-                foreach (XmlNode node in nodelistChild.ChildNodes)
+                foreach (XmlNode node in productNode.ChildNodes)
                 {
                     if (node.Name.ToLower() == "file")
                     {
@@ -810,7 +807,7 @@ namespace UpgradeTool
             this.txtDBServer.Name = "txtDBServer";
             this.txtDBServer.Size = new System.Drawing.Size(260, 23);
             this.txtDBServer.TabIndex = 27;
-            this.txtDBServer.Leave += new System.EventHandler(this.txtSever_Leave);
+            this.txtDBServer.Leave += new System.EventHandler(this.txtDBServer_Leave);
             // 
             // lblPassword
             // 
