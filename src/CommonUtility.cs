@@ -23,7 +23,7 @@ namespace UpgradeTool
             // means Oracle. A missing key throws, because ToString is called on null.
             int dbType = Convert.ToInt32(hsConn[productName + "1"].ToString());
 
-            if (dbType == 0)
+            if (dbType == (int)DBType.SqlServer)
             {
                 strReturn = GetSqlServerConnStr(productName, hsConn, out connStrForLog);
             }

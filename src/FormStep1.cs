@@ -284,7 +284,7 @@ namespace UpgradeTool
                 {
                     // Each tab's own values in m_hsConn are checked, the ones ValidateDBConn builds
                     // its connection from. Oracle has no server box to fill.
-                    if (Convert.ToInt32(m_hsConn[tabPage.Name + "1"].ToString()) == 0 && m_hsConn[tabPage.Name + "2"].ToString().Trim() == "")
+                    if (Convert.ToInt32(m_hsConn[tabPage.Name + "1"].ToString()) == (int)DBType.SqlServer && m_hsConn[tabPage.Name + "2"].ToString().Trim() == "")
                     {
                         ShowInformation("Please input Database Server.");
                         return;
@@ -336,7 +336,7 @@ namespace UpgradeTool
             if (tabProduct.TabPages.Count > 0)
             {
                 string tabKey = tabProduct.SelectedTab.Name;
-                if (Convert.ToInt32(m_hsConn[tabKey + "1"].ToString()) == 0)
+                if (Convert.ToInt32(m_hsConn[tabKey + "1"].ToString()) == (int)DBType.SqlServer)
                 {
                     radioSQl.Checked = true;
                     radioOrcl.Checked = false;                 
@@ -473,7 +473,7 @@ namespace UpgradeTool
 
         private void InitTabPage(string tabKey)
         {
-            if (Convert.ToInt32(m_hsConn[tabKey+"1"].ToString()) == 0)
+            if (Convert.ToInt32(m_hsConn[tabKey+"1"].ToString()) == (int)DBType.SqlServer)
             {
                 radioSQl.Checked = true;
                 radioOrcl.Checked = false;
@@ -502,7 +502,7 @@ namespace UpgradeTool
             {
                 // A successful Open alone is not enough. A follow-up check must also pass, and its
                 // exceptions are caught by the surrounding catch, which reports the failure.
-                if (Convert.ToInt32(m_hsConn[tabKey + "1"].ToString()) == 0)
+                if (Convert.ToInt32(m_hsConn[tabKey + "1"].ToString()) == (int)DBType.SqlServer)
                 {
                     LogHelper.WriteLog("Try to connect DB: " + connAddrMsg);
                     SqlConnection conn = new SqlConnection(m_connStr);

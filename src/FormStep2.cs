@@ -661,7 +661,7 @@ namespace UpgradeTool
             string sConn = string.Empty;
             try
             {
-                if (System.Convert.ToInt32(HsConn[productName + "1"].ToString()) == 0)
+                if (System.Convert.ToInt32(HsConn[productName + "1"].ToString()) == (int)DBType.SqlServer)
                 {
                     sConn = GetSqlServerConnStr(productName);
                     SqlConnection cn = new SqlConnection(sConn);
@@ -848,7 +848,7 @@ namespace UpgradeTool
         /// <param name="hasParam">是否有动态参数</param>
         private bool ExecDBFile(string productName, string dbFile, bool hasParam)
         {
-            if (System.Convert.ToInt32(HsConn[productName + "1"].ToString()) == 0)//SqlServer
+            if (System.Convert.ToInt32(HsConn[productName + "1"].ToString()) == (int)DBType.SqlServer)
             {               
                 return ExecDBSqlOSQL(dbFile, hasParam, HsConn[productName + "4"].ToString(), HsConn[productName + "5"].ToString(), HsConn[productName + "3"].ToString(), HsConn[productName + "2"].ToString(), productName, false);
             }
