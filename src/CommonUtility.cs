@@ -90,8 +90,8 @@ namespace UpgradeTool
 
             // The tool runs with its own folder as working directory, so relative paths in its
             // arguments resolve from there.
-            System.IO.FileInfo excelFileInfo = new System.IO.FileInfo(fileName);
-            p.StartInfo.WorkingDirectory = excelFileInfo.Directory.FullName;
+            FileInfo fileInfo = new FileInfo(fileName);
+            p.StartInfo.WorkingDirectory = fileInfo.Directory.FullName;
 
             p.StartInfo.FileName = fileName;
 

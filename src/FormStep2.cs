@@ -1306,8 +1306,8 @@ namespace UpgradeTool
             if (fileInfo.Exists)
             {
                 string[] oFileNameList = fileInfo.Name.Split('.');
-                string fileExtg = oFileNameList.Last();//如sql，prc一定是最后一段
-                if (string.Compare(fileExtg, "sql", true) == 0 || string.Compare(fileExtg, "prc", true) == 0)
+                string fileExt = oFileNameList.Last();//如sql，prc一定是最后一段
+                if (string.Compare(fileExt, "sql", true) == 0 || string.Compare(fileExt, "prc", true) == 0)
                 {
                     string procName = oFileNameList.ElementAt(1);//存储过程名称一定是第二段                    
                     if (!string.IsNullOrEmpty(procName))
@@ -1372,7 +1372,7 @@ namespace UpgradeTool
 
             try
             {
-                result = new SqlServerDBUtility(ConnStr).ExcuteSqlFile(dbFile);
+                result = new SqlServerDBUtility(ConnStr).ExecuteSqlFile(dbFile);
             }
             catch (Exception ex)
             {
@@ -1477,7 +1477,7 @@ namespace UpgradeTool
         /// </summary>
         /// <param name="xmlNode"></param>
         /// <returns></returns>
-        private bool ChechAlterTable(string productName, XmlNode xmlNode)
+        private bool CheckAlterTable(string productName, XmlNode xmlNode)
         {
             bool result = true;
             string strConn = GetSqlServerConnStr(productName);
@@ -1549,7 +1549,7 @@ namespace UpgradeTool
 
             try
             {
-                result = new SqlServerDBUtility(ConnStr).ExcuteSqlFile(dbFile);
+                result = new SqlServerDBUtility(ConnStr).ExecuteSqlFile(dbFile);
             }
             catch (Exception ex)
             {
@@ -1962,11 +1962,11 @@ namespace UpgradeTool
                             string ctlText = ctl.Text;
                             if (string.Equals(tagType, "Attribute", StringComparison.OrdinalIgnoreCase))
                             {
-                                string attibuteName = ctl.Name.Substring(7);
+                                string attributeName = ctl.Name.Substring(7);
 
                                 if (operateType == OperateType.updateAppend)
                                 {
-                                    string nodeAttributeValue = node.Attributes[attibuteName] == null ? string.Empty : node.Attributes[attibuteName].Value;
+                                    string nodeAttributeValue = node.Attributes[attributeName] == null ? string.Empty : node.Attributes[attributeName].Value;
                                     string appendAttributeValue = ctlText.TrimStart(';');
                                     if (!nodeAttributeValue.Contains(appendAttributeValue))
                                     {
@@ -1974,12 +1974,12 @@ namespace UpgradeTool
                                         {
                                             ctlText = appendAttributeValue;
                                         }
-                                        newXmlElement.SetAttribute(attibuteName, nodeAttributeValue + ctlText);
+                                        newXmlElement.SetAttribute(attributeName, nodeAttributeValue + ctlText);
                                     }
                                 }
                                 else
                                 {
-                                    newXmlElement.SetAttribute(attibuteName, ctlText);
+                                    newXmlElement.SetAttribute(attributeName, ctlText);
                                 }                                                                
                             }
                             else if (string.Equals(tagType, "InnerText", StringComparison.OrdinalIgnoreCase))
@@ -2114,7 +2114,7 @@ namespace UpgradeTool
                                 string ctlText = ctl.Text;
                                 if (string.Equals(tagType, "Attribute", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    string attibuteName = ctl.Name.Substring(7);
+                                    string attributeName = ctl.Name.Substring(7);
 
                                     if (operateType == OperateType.updateAppend)
                                     {
@@ -2127,12 +2127,12 @@ namespace UpgradeTool
                                             {
                                                 ctlText = appendAttributeValue;
                                             }
-                                            newXmlElement.SetAttribute(attibuteName, nodeAttributeValue + ctlText);
+                                            newXmlElement.SetAttribute(attributeName, nodeAttributeValue + ctlText);
                                         }
                                     }
                                     else
                                     {
-                                        newXmlElement.SetAttribute(attibuteName, ctlText);
+                                        newXmlElement.SetAttribute(attributeName, ctlText);
                                     }                                    
                                 }
                                 else if (string.Equals(tagType, "InnerText", StringComparison.OrdinalIgnoreCase))
@@ -2224,8 +2224,8 @@ namespace UpgradeTool
         private string GetConfigPath(string nodeCondition)
         {
             int indexLeft = nodeCondition.IndexOf("[");
-            int indexFg = nodeCondition.LastIndexOf("/");
-            if (indexLeft == -1 || indexFg <= indexLeft)
+            int indexSlash = nodeCondition.LastIndexOf("/");
+            if (indexLeft == -1 || indexSlash <= indexLeft)
             {
                 return nodeCondition.Substring(0, nodeCondition.LastIndexOf("/"));
             }

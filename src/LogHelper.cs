@@ -12,9 +12,9 @@ namespace UpgradeTool
         /// </summary>
         public static void WriteLog(string logInfo)
         {
-            string folerPath = AppDomain.CurrentDomain.BaseDirectory;
+            string folderPath = AppDomain.CurrentDomain.BaseDirectory;
             // One file per day, named like 20240101.Log, in the application base folder.
-            string fileName = folerPath + DateTime.Now.ToString("yyyyMMdd") + ".Log";
+            string fileName = folderPath + DateTime.Now.ToString("yyyyMMdd") + ".Log";
 
             // A connection attempt on a day whose file already exists starts with blank lines and
             // a rule, to separate runs.

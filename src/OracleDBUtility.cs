@@ -62,9 +62,9 @@ namespace UpgradeTool
                         line = "";
                     // Only lines starting with "--" are cleared. Trailing comments after code stay
                     // in place.
-                    if (line.StartsWith(SIGNAL))
+                    if (line.StartsWith(COMMENT))
                     {
-                        index = line.IndexOf(SIGNAL);
+                        index = line.IndexOf(COMMENT);
                         if (index > -1)
                             line = line.Substring(0, index);
                     }
@@ -148,7 +148,7 @@ namespace UpgradeTool
             }
         }
         private const string COMMIT = "COMMIT;";
-        private const string SIGNAL = "--";
+        private const string COMMENT = "--";
         private const string BEGIN = "BEGIN";
         private const string END = "END;";
         private Oracle.DataAccess.Client.OracleConnection oraConn = null;

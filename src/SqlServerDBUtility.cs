@@ -52,7 +52,7 @@ namespace UpgradeTool
         /// 读SQL文件，按只含GO的行分批执行
         /// </summary>
         /// <param name="filePath">SQL文件路径</param>
-        public bool ExcuteSqlFile(string filePath)
+        public bool ExecuteSqlFile(string filePath)
         {
             string[] batches = GO.Split(CommonUtility.ReadFileContent(filePath));
             try

@@ -13,7 +13,7 @@ namespace UpgradeTool.Tests
                 "CREATE TABLE Batch (Name NVARCHAR(10))\r\ngo\r\nINSERT INTO Batch VALUES ('GO')\r\n  Go  \r\nINSERT INTO Batch VALUES ('x GO y')\r\n");
             SqlServerDBUtility db = new SqlServerDBUtility(SqlServerStandIn.ConnStr("Batches"));
 
-            Assert.True(db.ExcuteSqlFile(file));
+            Assert.True(db.ExecuteSqlFile(file));
 
             DataTable rows = db.ExecuteQuery("SELECT Name FROM Batch ORDER BY Name").Tables[0];
             Assert.Equal(new object[] { "GO", "x GO y" }, new[] { rows.Rows[0][0], rows.Rows[1][0] });
