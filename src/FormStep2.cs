@@ -246,20 +246,20 @@ namespace UpgradeTool
         /// <param name="e"></param>
         private void btnExecDBFile_Click(object sender, EventArgs e)
         {
-            string dbFile = trvTaskList.Nodes[0].Nodes[0].Text;            
+            string productName = trvTaskList.Nodes[0].Nodes[0].Text;            
             string msg;
             if (string.IsNullOrWhiteSpace(m_connStr))
             {
-                m_connStr = CommonUtility.GetDBConnStr(dbFile, m_hsConn, out msg);
+                m_connStr = CommonUtility.GetDBConnStr(productName, m_hsConn, out msg);
             }
 
-            if (!TestDBConnProduct(dbFile))
+            if (!TestDBConnProduct(productName))
             {
                 RefreshTxtLog();
                 return;
             }
 
-            if (!ExecDBFile(dbFile, m_curFilePath, true))
+            if (!ExecDBFile(productName, m_curFilePath, true))
             {
                 RefreshTxtLog();
                 return;
@@ -473,7 +473,6 @@ namespace UpgradeTool
                                             operateData.IsXmlNode = isXmlNode;
                                             operateData.NewNodeName = newNodeName;
                                             operateData.ConditionInnerXml = conditionInnerXml;
-                                            operateData.Type = operateType;                                   
                                             trvNodeCondition.Tag = operateData;
                                             trvNodeFile.Nodes.Add(trvNodeCondition);
                                         }
@@ -632,13 +631,12 @@ namespace UpgradeTool
         /// <returns></returns>
         private bool TestDBConnProductCustomer(string user, string password, string database, string dbServer, string productName)
         {
-            string cmdText = "server={3}; database={2}; User ID={0}; Password={1}";
+            string connStr = "server={3}; database={2}; User ID={0}; Password={1}";
             string userID = HsConn[productName + "4"].ToString();
             string userPW = HsConn[productName + "5"].ToString();
-            string databaseName = database;
             string serverName = HsConn[productName + "2"].ToString();
-            cmdText = string.Format(cmdText, userID, userPW, databaseName, serverName);            
-            SqlConnection con = new SqlConnection(cmdText);
+            connStr = string.Format(connStr, userID, userPW, database, serverName);            
+            SqlConnection con = new SqlConnection(connStr);
             try
             {
                 con.Open();
@@ -857,9 +855,9 @@ namespace UpgradeTool
                 #region Old Patch
                 if (!File.Exists(dbFile))
                 {
-                    string exeFileNotExistLog = dbFile + " File not exists.\r\n";
-                    m_logExecute.Append(exeFileNotExistLog);
-                    LogHelper.WriteLog(exeFileNotExistLog);
+                    string fileNotExistLog = dbFile + " File not exists.\r\n";
+                    m_logExecute.Append(fileNotExistLog);
+                    LogHelper.WriteLog(fileNotExistLog);
                     RefreshTxtLog();
                     return false;
                 }
@@ -927,9 +925,9 @@ namespace UpgradeTool
             }
 
             string dbLogFile = dbFile + ".log";
-            if (File.Exists(dbFile + ".log"))
+            if (File.Exists(dbLogFile))
             {
-                File.Delete(dbFile + ".log");
+                File.Delete(dbLogFile);
             }
             StreamReader sr = new StreamReader(dbFile, Encoding.Default);
             string cmdText = string.Empty;
@@ -1301,7 +1299,7 @@ namespace UpgradeTool
         /// <returns></returns>
         private bool IsExistedInDB(string sqlFilePath, string productName)
         {
-            bool canDo = false;
+            bool existed = false;
             FileInfo fileInfo = new FileInfo(sqlFilePath);
             if (fileInfo.Exists)
             {
@@ -1319,12 +1317,12 @@ namespace UpgradeTool
                         DataSet ds = new SqlServerDBUtility(strConn).ExecuteQuery(sqlText);
                         if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                         {
-                            canDo = true;
+                            existed = true;
                         }
                     }
                 }
             }
-            return canDo;
+            return existed;
         }
 
         /// <summary>
@@ -1578,7 +1576,7 @@ namespace UpgradeTool
         {
             DirectoryInfo cDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             DirectoryInfo dir = cDir.Parent;
-            string dbFile = string.Empty;
+            string configFile = string.Empty;
             if (trvTaskList.Nodes[1] != null && trvTaskList.Nodes[1].Nodes.Count > 0 && trvTaskList.Nodes[1].Nodes[0] != null)
             {
                 string xmlFile = Path.Combine(Application.StartupPath, "ManualConfig.xml");
@@ -1587,8 +1585,8 @@ namespace UpgradeTool
 
                 foreach (TreeNode n in trvTaskList.Nodes[1].Nodes[0].Nodes)
                 {
-                    dbFile = Path.Combine(dir.FullName, n.Text);
-                    m_curFilePath = dbFile;
+                    configFile = Path.Combine(dir.FullName, n.Text);
+                    m_curFilePath = configFile;
 
                     panelParam.Controls.Clear();
                     foreach (TreeNode x in n.Nodes)
@@ -1833,7 +1831,7 @@ namespace UpgradeTool
         {
             DirectoryInfo cDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             DirectoryInfo dir = cDir.Parent;
-            string dbFile = string.Empty;
+            string configFile = string.Empty;
             if (trvTaskList.Nodes[1] != null && trvTaskList.Nodes[1].Nodes[0] != null)
             {
                 string xmlFile = Path.Combine(Application.StartupPath, "ManualConfig.xml");
@@ -1842,8 +1840,8 @@ namespace UpgradeTool
 
                 foreach (TreeNode n in trvTaskList.Nodes[1].Nodes[0].Nodes)
                 {
-                    dbFile = Path.Combine(dir.FullName, n.Text);
-                    m_curFilePath = dbFile;
+                    configFile = Path.Combine(dir.FullName, n.Text);
+                    m_curFilePath = configFile;
 
                     panelParam.Controls.Clear();
                     foreach (TreeNode x in n.Nodes)
