@@ -7,7 +7,7 @@ using static UpgradeTool.Tests.Harness;
 
 namespace UpgradeTool.Tests
 {
-    public class DatabaseJobTests
+    public class DatabaseTests
     {
         static string Manual(string database) =>
             "<DBFileList><Product Name='CRM' DBType='SqlServer'><File Name='Database/" + database + ".sql' /></Product></DBFileList>" +
@@ -16,12 +16,12 @@ namespace UpgradeTool.Tests
         [Fact]
         public void NextTestsTheConnectionAndOpensUpgradeMainWithIt()
         {
-            NewPackage(Manual("Job6"));
+            NewPackage(Manual("Connect"));
             bool validDB = false;
             RunProgram(
                 On<FormStep1>(form =>
                 {
-                    Type(form, SqlServerStandIn.Server, "Job6", SqlServerStandIn.User, SqlServerStandIn.Password);
+                    Type(form, SqlServerStandIn.Server, "Connect", SqlServerStandIn.User, SqlServerStandIn.Password);
                     Click(form, "btnNext");
                 }),
                 On<FormStep2>(form =>
@@ -39,18 +39,18 @@ namespace UpgradeTool.Tests
         [Fact]
         public void WrongPasswordAsksToGoOnAndEmptyServerIsRefused()
         {
-            NewPackage(Manual("Job6"));
+            NewPackage(Manual("Connect"));
             RunProgram(
                 On<FormStep1>(form =>
                 {
-                    Type(form, SqlServerStandIn.Server, "Job6", SqlServerStandIn.User, "wrong");
+                    Type(form, SqlServerStandIn.Server, "Connect", SqlServerStandIn.User, "wrong");
                     Click(form, "btnNext");
                 }),
                 Answer("OK"),
                 Answer("Cancel"),
                 On<FormStep1>(form =>
                 {
-                    Type(form, "", "Job6", SqlServerStandIn.User, SqlServerStandIn.Password);
+                    Type(form, "", "Connect", SqlServerStandIn.User, SqlServerStandIn.Password);
                     File.Delete(LogPath);
                     Click(form, "btnNext");
                 }),
@@ -72,32 +72,32 @@ namespace UpgradeTool.Tests
         [Fact]
         public void UpgradeMainRunsTheScriptBatchByBatchOnTheProductsDatabase()
         {
-            NewPackage(Manual("Job10"), "Database/Job10.sql",
+            NewPackage(Manual("Upgrade"), "Database/Upgrade.sql",
                 "CREATE TABLE Company (Id INT, Name NVARCHAR(50))\r\nGO\r\nINSERT INTO Company VALUES (1, 'ACME')\r\nGO\r\n");
-            RunProgram(TypeAndNext("Job10"), On<FormStep2>(form => Click(form, "btnNext")), Answer("OK"));
+            RunProgram(TypeAndNext("Upgrade"), On<FormStep2>(form => Click(form, "btnNext")), Answer("OK"));
 
             Assert.Equal(new[] { "\r\nTask finished successfully." }, Messages);
-            Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(Path.Combine(InstallDir, "Database/Job10.sql.tmp")).Take(2));
-            DataTable rows = new SqlServerDBUtility(SqlServerStandIn.ConnStr("Job10")).ExecuteQuery("SELECT Name FROM Company").Tables[0];
+            Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(Path.Combine(InstallDir, "Database/Upgrade.sql.tmp")).Take(2));
+            DataTable rows = new SqlServerDBUtility(SqlServerStandIn.ConnStr("Upgrade")).ExecuteQuery("SELECT Name FROM Company").Tables[0];
             Assert.Equal("ACME", rows.Rows[0][0]);
         }
 
         [Fact]
         public void FailingStatementFailsTheDatabaseStageAndIsLogged()
         {
-            NewPackage(Manual("Job10Fail"), "Database/Job10Fail.sql", "INSERT INTO Missing VALUES (1)\r\n");
-            RunProgram(TypeAndNext("Job10Fail"), On<FormStep2>(form => Click(form, "btnNext")),
+            NewPackage(Manual("UpgradeFail"), "Database/UpgradeFail.sql", "INSERT INTO Missing VALUES (1)\r\n");
+            RunProgram(TypeAndNext("UpgradeFail"), On<FormStep2>(form => Click(form, "btnNext")),
                 Answer("Cancel"), Answer("Cancel"), Answer("OK"));
 
             Assert.Equal("Execute database files failed!\r\nAre you sure to continue the next step?", Messages[0]);
-            Assert.Contains("Database/Job10Fail.sql Executed fail.", Log());
+            Assert.Contains("Database/UpgradeFail.sql Executed fail.", Log());
             Assert.Contains("no such table: Missing", Log());
         }
 
         [Fact]
         public void SkipDatabaseUpgradeRunsNoDatabaseFile()
         {
-            NewPackage(Manual("Job7"), "Database/Job7.sql", "CREATE TABLE Skipped (Id INT)\r\n");
+            NewPackage(Manual("Skip"), "Database/Skip.sql", "CREATE TABLE Skipped (Id INT)\r\n");
             bool productsVisible = true;
             RunProgram(
                 On<FormStep1>(form =>
@@ -111,7 +111,7 @@ namespace UpgradeTool.Tests
 
             Assert.False(productsVisible);
             Assert.Equal(new[] { "\r\nTask finished successfully." }, Messages);
-            Assert.False(File.Exists(Path.Combine(InstallDir, "Database/Job7.sql.tmp")));
+            Assert.False(File.Exists(Path.Combine(InstallDir, "Database/Skip.sql.tmp")));
         }
 
         [Fact]
